@@ -216,7 +216,7 @@ namespace WelbeVan.Classes
 				List<HelpPage> result = new List<HelpPage>();
 				foreach (HelpPage child in this.Children)
 				{
-					if (child.Culture == culture || child.Issue == issue)
+					if (child.Culture == culture && child.Issue == issue)
 					{
 						result.Add(child);
 					}

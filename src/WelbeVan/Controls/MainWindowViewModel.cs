@@ -216,6 +216,7 @@ namespace WelbeVan.Controls
 			try
 			{
 				this.View.Show();
+				this.BindTreeViewWithPages();
 				HelpPage currentPage = this.MainAppModel.CurrentHelp.GetPageByParams(this.MainAppModel.CurrentPage);
 				TreeView mainTree = this.View.PagesTreeView;
 				SelectTreeViewItemOnCurrentPage(currentPage);
