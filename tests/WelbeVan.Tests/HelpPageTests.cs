@@ -17,7 +17,7 @@ namespace WelbeVan.Tests
 		}
 
 		/// <summary>
-		/// help set as Pages.xml holds it: ru-RU with issues 1.0 and 2.0, en-US with 1.0
+		/// help set in the shape of Pages.xml: ru-RU with issues 1.0 (nested two deep) and 2.0, en-US with 1.0
 		/// </summary>
 		private static HelpPage AllHelp()
 		{
