@@ -56,6 +56,22 @@ namespace WelbeVan.Tests
 			}
 		}
 
+		[Fact]
+		public void SaveToXmlSaysWhetherTheHelpTreeWasWritten()
+		{
+			String xmlFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+			try
+			{
+				Assert.True(AllHelp().SaveToXml(xmlFilePath));
+				Assert.Equal(new[] { "ru-RU", "en-US" }, HelpPage.LoadFromXml(xmlFilePath).AllCultures);
+			}
+			finally
+			{
+				File.Delete(xmlFilePath);
+			}
+			Assert.False(AllHelp().SaveToXml(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Pages.xml")));
+		}
+
 		[Theory]
 		[InlineData("ru-RU/1.0/index", "ru-RU", "1.0", "index")]
 		[InlineData("1.0/index", "", "1.0", "index")]

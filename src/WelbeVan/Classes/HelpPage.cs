@@ -106,7 +106,8 @@ namespace WelbeVan.Classes
 		/// save object to xml file
 		/// </summary>
 		/// <param name="xmlFilePath">file</param>
-		public void SaveToXml(String xmlFilePath)
+		/// <returns>true if the file was written</returns>
+		public Boolean SaveToXml(String xmlFilePath)
 		{
 			try
 			{
@@ -114,9 +115,11 @@ namespace WelbeVan.Classes
 				TextWriter writer = new StreamWriter(xmlFilePath);
 				serializer.Serialize(writer, this);
 				writer.Close();
+				return true;
 			}
 			catch
 			{
+				return false;
 			}
 		}
 

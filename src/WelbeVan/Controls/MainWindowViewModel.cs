@@ -403,6 +403,7 @@ namespace WelbeVan.Controls
 			}
 			catch
 			{
+				this.ChangeSearchState(false);
 			}
 		}
 
