@@ -446,7 +446,6 @@ namespace WelbeVan
         {
             try
             {
-                _paramReceiverThread = null;
                 _paramReceiverThread = new Thread(new ThreadStart(ParamReceiver));
                 _paramReceiverThread.IsBackground = true;
                 _paramReceiverThread.Start();

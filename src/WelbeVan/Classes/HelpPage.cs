@@ -130,12 +130,10 @@ namespace WelbeVan.Classes
 		{
 			try
 			{
-				HelpPage helpPage = null;
-
 				XmlSerializer serializer = new XmlSerializer(typeof(HelpPage));
 				FileStream fileStream = new FileStream(xmlFilePath, FileMode.Open);
 				TextReader reader = new StreamReader(fileStream);
-				helpPage = (HelpPage)serializer.Deserialize(reader);
+				HelpPage helpPage = (HelpPage)serializer.Deserialize(reader);
 				reader.Close();
 
 				try

@@ -218,7 +218,6 @@ namespace WelbeVan.Controls
 				this.View.Show();
 				this.BindTreeViewWithPages();
 				HelpPage currentPage = this.MainAppModel.CurrentHelp.GetPageByParams(this.MainAppModel.CurrentPage);
-				TreeView mainTree = this.View.PagesTreeView;
 				SelectTreeViewItemOnCurrentPage(currentPage);
 				this.View.Activate();
 			}
