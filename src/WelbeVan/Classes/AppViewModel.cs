@@ -184,8 +184,8 @@ namespace WelbeVan
         {
             try
             {
-                Controls.SplashWindowView spalshWindow = new Controls.SplashWindowView();
-                spalshWindow.Show();
+                Controls.SplashWindowView splashWindow = new Controls.SplashWindowView();
+                splashWindow.Show();
 
                 CloseOtherInstances();
                 Model.AllHelp = LoadAllHelpFromXml();
@@ -201,7 +201,7 @@ namespace WelbeVan
                 }
 
                 Controls.MainWindowView mainWindow = new Controls.MainWindowView();
-                spalshWindow.Close();
+                splashWindow.Close();
                 mainWindow.ViewModel.ShowWindowOnCurrentPage();
             }
             catch
